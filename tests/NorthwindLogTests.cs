@@ -75,15 +75,17 @@ namespace Logger.Tests
             Log.Info("info");
             Log.Verbose("dropped");
             Log.Error(boom);
+            Log.Error("with ex", boom);
             Log.Close();
 
             string[] lines = MessageLines(file);
             const string caller = "LevelMethodsWriteOneLineNamingTheirCaller";
-            Assert.Equal(4, lines.Length);
+            Assert.Equal(5, lines.Length);
             Assert.Matches(LinePattern("ERR", caller, "plain"), lines[0]);
             Assert.Matches(LinePattern("WAN", caller, @"1\+2"), lines[1]);
             Assert.Matches(LinePattern("INF", caller, "info"), lines[2]);
             Assert.EndsWith(caller + "::boom", lines[3]);
+            Assert.EndsWith(caller + "::with ex:boom", lines[4]);
             Assert.Contains("at Logger.Tests.NorthwindLogTests." + caller, File.ReadAllText(file));
         }
 

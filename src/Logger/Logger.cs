@@ -183,7 +183,7 @@ namespace Logger
 
         public static void Error(string message, Exception ex)
         {
-            MsgAll("message:" + ex.Message + "\r\n" + ex.StackTrace, TraceLevel.Error);
+            MsgAll(message + ":" + ex.Message + "\r\n" + ex.StackTrace, TraceLevel.Error);
         }
 
         public static void Warning(string format, params object[] args)
