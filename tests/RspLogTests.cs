@@ -45,6 +45,23 @@ namespace Logger.Tests
             Assert.EndsWith("line 5", File.ReadAllLines(Path.Combine(folder, "app.log")).Last());
             Assert.EndsWith("line 4", File.ReadAllLines(Path.Combine(folder, "app1.log")).Last());
             Assert.EndsWith("line 3", File.ReadAllLines(Path.Combine(folder, "app2.log")).Last());
+
+            // The default log.log, in a working folder of its own, rolls the same way.
+            string working = Directory.GetCurrentDirectory();
+            string own = Directory.CreateDirectory(NewFolder()).FullName;
+            Directory.SetCurrentDirectory(own);
+            try
+            {
+                RspLog plain = new RspLog();
+                plain.MaxLogFileSize = 60;
+                plain.info("line 1");
+                plain.info("line 2");
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(working);
+            }
+            Assert.Equal(new[] { "log.log", "log1.log" }, Directory.GetFiles(own).Select(Path.GetFileName).OrderBy(name => name));
         }
 
         [Fact]

@@ -41,7 +41,7 @@ namespace ixvevo.alberix.rsp.Logger
 
         public Log()
         {
-            this.logFile = "log.log";
+            LogFile = "log.log";
             this.logLevel = LEVEL_DEBUG; //Setting to max will log everything
             this.maxLogFileSize = 1048576; //1MB
             this.maxRolledLogs = 10;
