@@ -84,8 +84,7 @@ namespace ixvevo.alberix.rsp.Logger
             }
             set
             {
-                string sFile = value;
-                this.logFile = sFile;
+                this.logFile = value;
 
                 //Extract Path
                 this.logPath = System.IO.Directory.GetParent(this.logFile) + @"\";
@@ -113,14 +112,12 @@ namespace ixvevo.alberix.rsp.Logger
             }
             set
             {
-                int iVal = value;
-
                 //Validate
-                if((iVal < LEVEL_FATAL) || (iVal > LEVEL_DEBUG) || (Double.IsNaN(iVal)))
+                if((value < LEVEL_FATAL) || (value > LEVEL_DEBUG))
                 {
                     throw new System.NotImplementedException("Invalid Parameter recieved by put_logLevel.");
                 }
-                this.logLevel = iVal;
+                this.logLevel = value;
             }
         }
 
@@ -132,16 +129,15 @@ namespace ixvevo.alberix.rsp.Logger
             }
             set
             {
-                int iVal = value;
                 // The accepted range is 1 to LOG_SIZE_MAX - 1 bytes; LOG_SIZE_MAX itself is
                 // rejected.
-                if ((Double.IsNaN(iVal)) || (iVal <= 0) || (iVal >= LOG_SIZE_MAX))
+                if ((value <= 0) || (value >= LOG_SIZE_MAX))
                 {
                     throw new System.NotImplementedException("Invalid Parameter received by put_maxLogFileSize.  Must be an int > 0 and < " + LOG_SIZE_MAX +"!");
                 }
                 else
                 {
-                    this.maxLogFileSize = iVal;
+                    this.maxLogFileSize = value;
                 }
 
             }
@@ -155,15 +151,14 @@ namespace ixvevo.alberix.rsp.Logger
             }
             set
             {
-                int iVal = value;
                 // The accepted range is 1 to 99 backups, since ROLLED_LOGS_MAX itself is rejected.
-                if ((Double.IsNaN(iVal)) || (iVal <= 0) || (iVal >= ROLLED_LOGS_MAX))
+                if ((value <= 0) || (value >= ROLLED_LOGS_MAX))
                 {
                     throw new System.NotImplementedException("Invalid Parameter received by put_maxRolledLogs.  Must be an int > 0 and < " + ROLLED_LOGS_MAX + "!");
                 }
                 else
                 {
-                    this.maxRolledLogs = iVal;
+                    this.maxRolledLogs = value;
                 }
             }
         }
