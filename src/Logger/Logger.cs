@@ -19,7 +19,7 @@ namespace Logger
         }
 
         [ConfigurationProperty("level", DefaultValue = (int)TraceLevel.Info, IsRequired = true)]
-        [IntegerValidator(MinValue = 0, MaxValue = 4, ExcludeRange = false)]
+        [IntegerValidator(MinValue = (int)TraceLevel.Off, MaxValue = (int)TraceLevel.Verbose, ExcludeRange = false)]
         public Int32 Level
         {
             get { return (Int32)this["level"]; }
@@ -56,9 +56,8 @@ namespace Logger
 
         public static void Open()
         {
-            string execFile = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
             ExeConfigurationFileMap configFile = new ExeConfigurationFileMap();
-            configFile.ExeConfigFilename = execFile;
+            configFile.ExeConfigFilename = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
             Configuration cfg = ConfigurationManager.OpenMappedExeConfiguration(configFile, ConfigurationUserLevel.None);
             LoggerSection section = cfg.GetSection(LoggerSection.SectionName) as LoggerSection;
 
@@ -67,8 +66,7 @@ namespace Logger
             string logFile = Path.Combine(
                 Path.GetDirectoryName(configFile.ExeConfigFilename), section.LogName);
 
-            int level = section.Level;
-            Open(logFile, level);
+            Open(logFile, section.Level);
         }
 
         public static void Close()
