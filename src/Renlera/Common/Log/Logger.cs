@@ -14,8 +14,6 @@ namespace Renlera.Common.Log {
 		private StreamWriter logStream = null;
 
 		static Logger() {
-			domainPath = string.Empty;
-			logPath = string.Empty;
 			sideFlag = "S";
 
 			domainPath = AppDomain.CurrentDomain.BaseDirectory;
